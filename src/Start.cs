@@ -95,11 +95,11 @@ namespace FenriNor
                 Console.WriteLine(Process.GetCurrentProcess().MainModule.FileName);
                 // The relative paths to the helper and the app are resolved from the launcher's
                 // own folder, whatever folder it was started from.
-                Directory.SetCurrentDirectory(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName));
+                Directory.SetCurrentDirectory(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location));
                 WidevineFixerExecute();
 
                 process.StartInfo.UseShellExecute = false;
-                process.StartInfo.FileName = "..\\app\\Dorvavik.exe";
+                process.StartInfo.FileName = Path.GetFullPath(Path.Combine("..", "app", "Dorvavik.exe"));
                 string process_arguments = Environment.CommandLine;
                 if (process_arguments.StartsWith("\""))
                 {
@@ -114,7 +114,7 @@ namespace FenriNor
                 {
                     // An unquoted command line has its program path removed as text, so only the
                     // arguments remain.
-                    process_arguments = process_arguments.Replace(Process.GetCurrentProcess().MainModule.FileVersionInfo.FileName, "");
+                    process_arguments = process_arguments.Replace(System.Reflection.Assembly.GetEntryAssembly().Location, "");
                 }
 
                 // The -windowsstore flag always comes before the caller's arguments.
