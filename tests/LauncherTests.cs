@@ -64,7 +64,7 @@ namespace FenriNor
 
             var ran = output.IndexOf("WidevineFixer ran from " + copy + "\n");
             Assert.True(ran >= 0, output);
-            Assert.True(ran < output.IndexOf("app arg: -windowsstore"), output);
+            Assert.True(ran < output.IndexOf("-windowsstore"), output);
         }
 
         [Fact]
