@@ -33,14 +33,14 @@ namespace FenriNor
                     Console.WriteLine(updates[0].Package.ToString());
                     if (MessageBox.Show("Do you want to close Dorvavik to proceed with the update?", "Update required", MessageBoxButtons.YesNo) == DialogResult.Yes)
                         {
-                            // The silent install request is started before both processes are
-                            // killed.
+                            // The silent install request is started before the app is killed, and
+                            // waited for before the launcher kills itself.
                             var result = storeContext.TrySilentDownloadAndInstallStorePackageUpdatesAsync(updates);
 
                             proc.Kill();
                             Process.Start(new ProcessStartInfo("ms-windows-store://pdp/?productid=9WZDNCRFJ235"));
-                            Process.GetCurrentProcess().Kill();
                             await result.AsTask();
+                            Process.GetCurrentProcess().Kill();
                         }
                 }
             }
@@ -112,9 +112,10 @@ namespace FenriNor
                 }
                 else
                 {
-                    // An unquoted command line has its program path removed as text, so only the
-                    // arguments remain.
-                    process_arguments = process_arguments.Replace(System.Reflection.Assembly.GetEntryAssembly().Location, "");
+                    // An unquoted program path ends at the first space, so only the arguments
+                    // remain after it.
+                    int space = process_arguments.IndexOf(' ');
+                    process_arguments = space >= 0 ? process_arguments.Substring(space) : "";
                 }
 
                 // The -windowsstore flag always comes before the caller's arguments.

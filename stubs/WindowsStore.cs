@@ -28,15 +28,22 @@ namespace Windows.Services.Store
 
         public StoreInstallRequest TrySilentDownloadAndInstallStorePackageUpdatesAsync(IReadOnlyList<StorePackageUpdate> updates)
         {
-            return new StoreInstallRequest();
+            return new StoreInstallRequest { Updates = updates };
         }
     }
 
-    // The silent install request completes and installs nothing.
+    // The silent install request installs nothing: once the caller waits for it, it prints each
+    // package it stands in for installing, and completes.
     public class StoreInstallRequest
     {
+        public IReadOnlyList<StorePackageUpdate> Updates { get; set; }
+
         public Task AsTask()
         {
+            foreach (var update in Updates)
+            {
+                Console.WriteLine("Store installed " + update.Package);
+            }
             return Task.CompletedTask;
         }
     }

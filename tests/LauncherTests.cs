@@ -45,6 +45,14 @@ namespace FenriNor
             return output;
         }
 
+        // Copies the built launcher, app and helper into a new folder of the given name.
+        static string CopyOfOut(string name)
+        {
+            var copy = Path.Combine(NewFolder(), name);
+            Process.Start("cp", "-r \"" + Out + "\" \"" + copy + "\"").WaitForExit();
+            return copy;
+        }
+
         static string Xdotool(string arguments)
         {
             var xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
@@ -71,8 +79,7 @@ namespace FenriNor
         public void AppGetsTheCallersArgumentsWhetherTheLauncherPathIsQuotedOrNot()
         {
             // Mono quotes the launcher's path in the command line only when it holds a space.
-            var spaced = Path.Combine(NewFolder(), "with space");
-            Process.Start("cp", "-r \"" + Out + "\" \"" + spaced + "\"").WaitForExit();
+            var spaced = CopyOfOut("with space");
             foreach (var outDir in new[] { Out, spaced })
             {
                 var lines = Ended(Launch(outDir, NewFolder(), null, "a", "b c")).Split('\n');
@@ -92,7 +99,13 @@ namespace FenriNor
             Assert.Equal("", Xdotool("search --name \"Update required\""));
             Ended(launcher);
 
-            launcher = Launch(Out, NewFolder(), "Dorvavik_2.0.0.0");
+            // Mono opens the store page's address as a path from the launcher's folder, so a script
+            // there stands in for the page and lets the launcher go on to end itself.
+            var outDir = CopyOfOut("out");
+            var page = Path.Combine(Directory.CreateDirectory(Path.Combine(outDir, "launcher", "ms-windows-store:", "pdp")).FullName, "?productid=9WZDNCRFJ235");
+            File.WriteAllText(page, "#!/bin/sh\n");
+            Process.Start("chmod", "+x \"" + page + "\"").WaitForExit();
+            launcher = Launch(outDir, NewFolder(), "Dorvavik_2.0.0.0");
             var window = "";
             for (var i = 0; i < 60 && window == ""; i++)
             {
@@ -103,7 +116,10 @@ namespace FenriNor
             Xdotool("key --window " + window + " Return");
             // The app's input is still open, so only the prompt's Yes can end the app and the launcher.
             Assert.True(launcher.WaitForExit(20000));
-            Assert.Contains("Dorvavik_2.0.0.0\n", launcher.StandardOutput.ReadToEnd());
+            var output = launcher.StandardOutput.ReadToEnd();
+            Assert.Contains("\nDorvavik_2.0.0.0\n", output);
+            // The silent install is waited for before the launcher ends itself.
+            Assert.Contains("Store installed Dorvavik_2.0.0.0\n", output);
         }
     }
 }
