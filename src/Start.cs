@@ -59,14 +59,14 @@ namespace FenriNor
             {
                 var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".dorvavik");
                 BeSureDirectoryExists(path);
-                var path2 = Path.Combine(path, "WidevineFixer.exe");
+                var fixerPath = Path.Combine(path, "WidevineFixer.exe");
                 try
                 {
                     // The copy overwrites any earlier copy in the .dorvavik folder.
-                    File.Copy(Path.Combine("..", "WidevineFixer", "WidevineFixer.exe"), path2, true);
+                    File.Copy(Path.Combine("..", "WidevineFixer", "WidevineFixer.exe"), fixerPath, true);
                 }
                 catch { } // If something happened, probably the WidevineFixer.exe is still in use, we don't care anyway since we probably already have a new copy downloaded!
-                RunWidevineFixer(Path.Combine(path, "WidevineFixer.exe"));
+                RunWidevineFixer(fixerPath);
             }
             catch (Exception)
             {
